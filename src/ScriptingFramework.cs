@@ -17,10 +17,6 @@ namespace Scripting_Framework
 {
     public abstract class ScriptingProcessor
     {
-        /// <summary>
-        /// Messages are never cleared from this list, so a processor reused across scripts keeps
-        /// reporting earlier runs.
-        /// </summary>
         private readonly List<string> MessagesForAllDocument = new List<string>();
         private readonly Dictionary<string, int> MessagesForSingleDocument = new Dictionary<string, int>();
 
@@ -53,11 +49,13 @@ namespace Scripting_Framework
         }
         public string[] GetMessages()
         {
-            return MessagesForAllDocument.ToArray();
+            // The list is emptied once handed over, so a reused processor reports only its new run.
+            var messages = MessagesForAllDocument.ToArray();
+            MessagesForAllDocument.Clear();
+            return messages;
         }
         /// <summary>
-        /// Messages gathered here stay in the per-drawing buffer until PopMessages is called; this
-        /// method does not call it.
+        /// The drawing's messages are popped once its clauses have run.
         /// </summary>
         public void ExecuteClausesOnDocument(cad d, Compiler_Functions.Clause[] clauses)
         {
@@ -80,6 +78,7 @@ namespace Scripting_Framework
                     d.Editor.Regen();
                     tr.Commit();
                 }
+                PopMessages();
             }
         }
     }

@@ -40,15 +40,27 @@ namespace Tests
         }
 
         [Fact]
-        public void TypedScriptRunsOnActiveDrawing()
+        public void TypedScriptRunsOnActiveDrawingAndPrintsItsBlock()
         {
             coreApp.DocumentManager.Open("other.dwg");
             var doc = coreApp.DocumentManager.Open("typed.dwg");
             var processor = new RecordingProcessor();
             string output = Run("LAYER walls red\n", () => ScriptingFramework.ExecuteScript(new ClauseCompiler(), processor));
-            Assert.StartsWith("Please enter a script string or select a script file : ", output);
+            Assert.Equal("Please enter a script string or select a script file : ####processing typed.dwg\n\nLAYER\n\n\n", output);
             Assert.Equal(new[] { "typed.dwg:LAYER walls red" }, processor.Runs);
             Assert.Equal(1, doc.TransactionManager.CommitCount);
+        }
+
+        [Fact]
+        public void CallerScriptRunsAndReusedProcessorPrintsOnlyItsNewRun()
+        {
+            coreApp.DocumentManager.Open("caller.dwg");
+            var processor = new RecordingProcessor();
+            var compiler = new ClauseCompiler();
+            Run("", () => ScriptingFramework.ExecuteScript(compiler, processor, "FIRST a"));
+            string output = Run("", () => ScriptingFramework.ExecuteScript(compiler, processor, "SECOND b"));
+            Assert.Equal("####processing caller.dwg\n\nSECOND\n\n\n", output);
+            Assert.Equal(new[] { "caller.dwg:FIRST a", "caller.dwg:SECOND b" }, processor.Runs);
         }
     }
 }
