@@ -72,6 +72,7 @@ namespace Tests
             File.WriteAllText(path, "LAYER walls red\r\n\r\n \t\nPURGE\tall");
             var compiler = new ClauseCompiler();
             Assert.True(compiler.CompileFile(path, out _));
+            File.Delete(path);
             Assert.Equal(new[] { "LAYER walls,red", "PURGE all" }, compiler.GetClauses().Select(c => c.Keyword + " " + string.Join(",", c.Arguments)));
             Assert.False(compiler.CompileFile(path + ".missing", out string error));
             Assert.NotEmpty(error);
