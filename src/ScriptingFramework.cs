@@ -178,9 +178,11 @@ namespace Scripting_Framework
             DialogResult dresult = fileDialog.ShowDialog();
             if (dresult != DialogResult.OK)
             {
+                fileDialog.Dispose();
                 return false;
             }
             filePath = fileDialog.FileName;
+            fileDialog.Dispose();
             User_Handler.WriteLine(string.Format("Scripting File Selected : {0}", filePath));
             return true;
         }
