@@ -7,7 +7,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using System.Collections.Generic;
 using User_Functions;
 
-using cad = Autodesk.AutoCAD.ApplicationServices.Document;
 using coreApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 using System.Windows.Forms;
@@ -24,7 +23,7 @@ namespace Scripting_Framework
         {
         }
 
-        protected abstract void ExecuteClauseOnDocument(cad d, Compiler_Functions.Clause clauses);
+        protected abstract void ExecuteClauseOnDocument(Document d, Compiler_Functions.Clause clauses);
 
         public void AddMessage(string msg)
         {
@@ -57,7 +56,7 @@ namespace Scripting_Framework
         /// <summary>
         /// The drawing's messages are popped once its clauses have run.
         /// </summary>
-        public void ExecuteClausesOnDocument(cad d, Compiler_Functions.Clause[] clauses)
+        public void ExecuteClausesOnDocument(Document d, Compiler_Functions.Clause[] clauses)
         {
             using (d.LockDocument())
             {
@@ -208,7 +207,7 @@ namespace Scripting_Framework
             }
             return true;
         }
-        static List<cad> GetAffectedDocuments()
+        static List<Document> GetAffectedDocuments()
         {
             Document doc = coreApp.DocumentManager.MdiActiveDocument;
             // When this static flag is set, the "all drawings" question is skipped and only the
