@@ -23,7 +23,7 @@ namespace Scripting_Framework
         {
         }
 
-        protected abstract void ExecuteClauseOnDocument(Document d, Compiler_Functions.Clause clauses);
+        protected abstract void ExecuteClauseOnDocument(Document d, Compiler_Functions.Clause clause);
 
         public void AddMessage(string msg)
         {
@@ -187,22 +187,22 @@ namespace Scripting_Framework
         }
         static bool TryCompileFile(Compiler_Functions.ClauseCompiler compiler, string filePath)
         {
-            string errorMesage = string.Empty;
-            var success = compiler.CompileFile(filePath, out errorMesage);
+            string errorMessage = string.Empty;
+            var success = compiler.CompileFile(filePath, out errorMessage);
             if (!success)
             {
-                User_Handler.WriteLine(string.Format("Error: {0}", errorMesage));
+                User_Handler.WriteLine(string.Format("Error: {0}", errorMessage));
                 return false;
             }
             return true;
         }
         static bool TryCompileString(Compiler_Functions.ClauseCompiler compiler, string str)
         {
-            string errorMesage = string.Empty;
-            var success = compiler.CompileString(str, out errorMesage);
+            string errorMessage = string.Empty;
+            var success = compiler.CompileString(str, out errorMessage);
             if (!success)
             {
-                User_Handler.WriteLine(string.Format("Error: {0}", errorMesage));
+                User_Handler.WriteLine(string.Format("Error: {0}", errorMessage));
                 return false;
             }
             return true;
