@@ -38,7 +38,7 @@ namespace Scripting_Framework
         {
             // Messages are replayed in first-seen order: each key's value is its insertion rank
             // (1, 2, 3...), so sorting by value restores the order AddMessage saw them.
-            foreach (var keyvalue in MessagesForSingleDocument.ToList().OrderBy(x => x.Value))
+            foreach (var keyvalue in MessagesForSingleDocument.OrderBy(x => x.Value))
             {
                 MessagesForAllDocument.Add(keyvalue.Key);
             }
@@ -92,8 +92,7 @@ namespace Scripting_Framework
             string cmdstring = "File";
             // Cancel, an error status or a blank entry ends the command without compiling
             // anything.
-            var foundCmdString = TryGetUserString(out var input);         
-            if (foundCmdString)
+            if (TryGetUserString(out var input))
             {
                 // Typing "File" (any case), or accepting the default, opens a file picker; any
                 // other text is compiled as the script itself.
